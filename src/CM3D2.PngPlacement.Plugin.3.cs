@@ -516,7 +516,7 @@ namespace CM3D2.PngPlacement.Plugin
                 GameObject objOnMaid = new GameObject();
                 objOnMaid.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
                 objOnMaid.name = im.GetTextureFilename();
-                GameObject objTex = GameObject.CreatePrimitive(ConvertPrimitive(iPrimitive, true));
+                GameObject objTex = GameObject.CreatePrimitive((PrimitiveType)ConvertPrimitive(iPrimitive, true));
                 Shader shader = ShaderMgr.GetShaderByDisplay(pm.sShaderDispName);
                 // If the chosen display shader is not found, the first shader name is used.
                 if (shader == null) shader = ShaderMgr.GetShaderByName(ShaderMgr.names[0]);
@@ -629,7 +629,7 @@ namespace CM3D2.PngPlacement.Plugin
                 GameObject objOnMaid = new GameObject();
                 objOnMaid.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
                 objOnMaid.name = data.name;
-                GameObject objTex = GameObject.CreatePrimitive(ConvertPrimitive(data.primitive, true));
+                GameObject objTex = GameObject.CreatePrimitive((PrimitiveType)ConvertPrimitive(data.primitive, true));
 
                 Shader shader = ShaderMgr.GetShaderByName(data.shader);
                 // If the name matches no shader, the primitive's own material is kept, and the

@@ -6,8 +6,6 @@ using UnityEngine;
 using UnityInjector;
 using UnityInjector.Attributes;
 
-using SimpleCSV;
-
 namespace CM3D2.PngPlacement.Plugin
 {
     public partial class PngPlacement : PluginBase

@@ -1034,7 +1034,7 @@ namespace CM3D2.PngPlacement.Plugin
             /// Moves every selected entry one step down or up as a block. If any selected entry is
             /// already at the end it would move past, nothing moves. listTarget is sorted in place.
             /// </summary>
-            public void Sort(List<Int32> listTarget, Boolean bDown)
+            public void Sort(List<Int32> listTarget, Boolean bDown = false)
             {
                 if (listObjectData.Count == 0 || listTarget == null || listTarget.Count == 0)
                     return;

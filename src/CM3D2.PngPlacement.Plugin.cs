@@ -30,7 +30,7 @@ namespace CM3D2.PngPlacement.Plugin
         /// </summary>
         private static readonly string[] ATTACH_NAMES = new string[]{ "skeleton&kosi", "accnip_R&accnip_L", "accheso_R&accheso_L", "accshippo_R&accshippo_L", "accashi_R&accashi_L", 
                                                "slot_megane&hairrear", "camera_eye&face", "k_head&Bip01 Head", "momo_R&momo_L", "skirt&_IK_anchor" };
-        private static readonly string[] PARTICLE_RENDERMODE = new string[]{ "Stretched Billboard", "Billboard", "Horizontal Billboard", "Vertical Billboard", "Mesh" };
+        private static readonly string[] PARTICLE_RENDERMODE = new string[]{ "Billboard", "Vertical Billboard", "Stretched Billboard", "Mesh" };
         private static readonly string[] PARTICLE_COLORMODE = new string[]{ "None", "Color", "Color By Speed", "Color By Life" };
         private static readonly int ATTACHPOINT_NUM = 10;
         #endregion
@@ -80,6 +80,9 @@ namespace CM3D2.PngPlacement.Plugin
             im = new ImageMgr();
             mm = new MaidMgr();
             am = new AlignMgr(combo);
+            // Sets saved in earlier sessions are listed from the start.
+            pm.LoadAllSets();
+            em.LoadAllSets();
 
             texBorder = new Texture2D(1, 1);
             // Half-transparent white. texWhiteAlpha below is the same white at alpha 32.

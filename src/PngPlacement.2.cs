@@ -9,15 +9,6 @@ using System.Runtime;
 
 namespace CM3D2.PngPlacement.Plugin
 {
-    [PluginFilter("CM3D2x64"),
-    PluginFilter("CM3D2x86"),
-    PluginFilter("CM3D2VRx64"),
-    PluginFilter("CM3D2OHx64"),
-    PluginFilter("CM3D2OHx86"),
-    PluginFilter("CM3D2OHVRx64"),
-    PluginName("CM3D2 PngPlacement"),
-    PluginVersion("0.7.0.1")]
-
     public partial class PngPlacement : PluginBase
     {
         private partial class MaidMgr

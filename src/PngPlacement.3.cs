@@ -640,8 +640,10 @@ namespace CM3D2.PngPlacement.Plugin
                 return this.listObjectData.Count == 0 ? false : true;
             }
 
-            public void SaveSetNew(string _sName)
+            public void SaveSetNew(string _sName, bool bRename = false)
             {
+                // Renaming keeps the set and writes only its new name.
+                if (bRename) { ChangeName(_sName); return; }
                 // The set guid is cleared before SaveSet, so the save runs with no current set
                 // guid.
                 this.sGuid = string.Empty;

@@ -1223,7 +1223,7 @@ namespace CM3D2.PngPlacement.Plugin
             /// <param name="listTarget"></param>
             /// <param name="bDown">true:最背面へ false:最前面へ</param>
             /// <returns></returns>
-            public bool Sort(List<int> listTarget, bool bDown)
+            public bool Sort(List<int> listTarget, bool bDown = false)
             {
                 if (listObjectData.Count == 0 || listTarget == null || listTarget.Count == 0)
                     return false;

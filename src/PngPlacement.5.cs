@@ -309,8 +309,9 @@ namespace CM3D2.PngPlacement.Plugin
 				return listObjectData.Count == 0 ? false : true;
 			}
 
-			public void SaveSetNew(string _sName)
+			public void SaveSetNew(string _sName, bool bRename = false)
 			{
+				if (bRename) { ChangeName(_sName); return; }
 				sGuid = string.Empty;
 				sName = _sName;
 				SaveSet();

@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityInjector;
 using UnityInjector.Attributes;
 using Object = UnityEngine.Object;
-using ExIni;
-using UnityEngine.Rendering;
 
 
 namespace CM3D2.PngPlacement.Plugin

@@ -4,8 +4,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
 using CM3D2.PngPlacement.Plugin.PNG;
-using ExIni;
 using UnityEngine;
+using Color = UnityEngine.Color;
 using UnityInjector;
 using UnityInjector.Attributes;
 

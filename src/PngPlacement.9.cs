@@ -27,7 +27,7 @@ namespace CM3D2.PngPlacement.Plugin
                     l.Add(ab.LoadAsset("unlite3d") as Shader);
                     l.Add(ab.LoadAsset("lite3d") as Shader);
                     l.Add(ab.LoadAsset("lite3d2") as Shader);
-                    PngPlacement.shaderSpectrum = ab.LoadAsset("spectrumanime") as Shader;
+                    ShaderMgr.shaderSpectrum = ab.LoadAsset("spectrumanime") as Shader;
                     // Unloading with false frees the bundle itself but keeps the shaders already
                     // loaded from it usable.
                     ab.Unload(false);
@@ -89,9 +89,9 @@ namespace CM3D2.PngPlacement.Plugin
                         d.Add(okeys[i].Replace("CM3D2/", string.Empty));
                     }
                 }
-                PngPlacement.names = n.ToArray();
-                PngPlacement.displays = d.ToArray();
-                PngPlacement.shaders = l.ToArray();
+                ShaderMgr.names = n.ToArray();
+                ShaderMgr.displays = d.ToArray();
+                ShaderMgr.shaders = l.ToArray();
             }
         }
     }

@@ -223,15 +223,15 @@ namespace CM3D2.PngPlacement.Plugin {
                 if (texThumb != null) GUI.DrawTexture(rectControl, texThumb);
 
                 // APNGアイコン表示
-                if (im.IsAPNG() && PNG.texAPNGLogo != null) {
+                if (im.IsAPNG() && PNG.APNG.texAPNGLogo != null) {
                     // The APNG logo is right-aligned over the thumbnail's top edge. A thumbnail at
                     // x 40 and 180 wide, with a 32 px logo, puts the logo at x 188.
-                    int iApngPix = Helper.GetPix(PNG.texAPNGLogo.width);
+                    int iApngPix = Helper.GetPix(PNG.APNG.texAPNGLogo.width);
                     Rect rectApng = new Rect(
                         rectControl.x + (rectControl.width - iApngPix), rectControl.y,
-                        iApngPix, Helper.GetPix(PNG.texAPNGLogo.height)
+                        iApngPix, Helper.GetPix(PNG.APNG.texAPNGLogo.height)
                     );
-                    GUI.DrawTexture(rectApng, PNG.texAPNGLogo);
+                    GUI.DrawTexture(rectApng, PNG.APNG.texAPNGLogo);
                 }
 
                 // PPA再構築
@@ -2380,10 +2380,9 @@ namespace CM3D2.PngPlacement.Plugin {
                         delegate(int x) {
                             // This runs when an entry is picked, which is a later pass than the
                             // one that opened the list. bPngMode is the value captured when the
-                            // list opened, and the name is looked up by index in that target's
-                            // listName at pick time.
-                            if (bPngMode) pm.LoadSet(pm.listName[x]);
-                            else em.LoadSet(em.listName[x]);
+                            // list opened, and the picked index maps to that target's set guid.
+                            if (bPngMode) pm.OnLoadSet(x);
+                            else em.OnLoadSet(x);
                         }
                     );
                 }
