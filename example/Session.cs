@@ -86,6 +86,7 @@ namespace PngPlacement.Example
                 case "type":
                     foreach (char c in string.Join(" ", a.Skip(1).ToArray()).Replace("\\b", "\b")) { Player.Type(c.ToString()); Frames(1); }
                     break;
+                case "paste": Player.Type(string.Join(" ", a.Skip(1).ToArray()).Replace("\\b", "\b")); Frames(1); break;
                 case "scroll":
                     Player.mouse = Target(a.Take(a.Count - 1).ToList(), 1);
                     Player.Scroll(Float(a[a.Count - 1]));
@@ -169,7 +170,8 @@ namespace PngPlacement.Example
 
         /// <summary>
         /// Where a command points: @X,Y is a screen point from the top-left corner, #N the control of
-        /// that number in the window print, TEXT [N] the Nth control showing TEXT, and
+        /// that number in the window print, TEXT [N] the Nth control showing TEXT, after TEXT [N]
+        /// the control drawn next after that one, and
         /// object NAME the screen point of the first object whose path holds NAME.
         /// </summary>
         static Vector2 Target(List<string> a, int i)
@@ -185,12 +187,15 @@ namespace PngPlacement.Example
                 return ScreenPoint(go.transform.position);
             }
             GuiControl c;
+            bool after = a[i] == "after";
+            if (after) i++;
             if (a[i].StartsWith("#") && a[i].Length > 1 && char.IsDigit(a[i][1])) c = Gui.LastFrame[int.Parse(a[i].Substring(1))];
             else
             {
                 int n = a.Count > i + 1 && a[i + 1].All(char.IsDigit) ? int.Parse(a[i + 1]) : 1;
                 c = Gui.LastFrame.Where(k => k.Text == a[i] && k.Kind != "Window").Skip(n - 1).First();
             }
+            if (after) c = Gui.LastFrame[Gui.LastFrame.IndexOf(c) + 1];
             return new Vector2(c.Rect.x + c.Rect.width / 2, c.Rect.y + c.Rect.height / 2);
         }
 
@@ -244,9 +249,12 @@ namespace PngPlacement.Example
                     sb.Append(" shader=").Append(m.shader == null ? "(none)" : m.shader.name);
                     sb.Append(" tex=").Append(m.mainTexture == null ? "(none)" : m.mainTexture.name);
                     sb.Append(" color=").Append((Color32)m.color).Append(" rq=").Append(m.renderQueue);
+                    if (m.HasProperty("_Emission")) sb.Append(" emission=").Append((Color32)m.GetColor("_Emission"));
                     Texture sub = m.GetTexture("_SubTex");
                     if (sub != null) sb.Append(" sub=").Append(sub.name);
                 }
+                MeshFilter mf = go.GetComponent<MeshFilter>();
+                if (mf != null && mf.mesh != null) sb.Append(" mesh=").Append(mf.mesh.name ?? "(own)").Append("/").Append(mf.mesh.vertices.Length);
                 ParticleSystem ps = go.GetComponent<ParticleSystem>();
                 if (ps != null)
                 {

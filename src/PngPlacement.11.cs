@@ -120,7 +120,8 @@ namespace CM3D2.PngPlacement.Plugin
                 xmldoc = new XmlDocument();
                 if (File.Exists(sFile))
                 {
-                    xmldoc.Load(sFile);
+                    // Read through a file stream: as a URI the path's backslashes would be taken for folders.
+                    using (FileStream fs = File.OpenRead(sFile)) xmldoc.Load(fs);
                     return;
                 }
                 XmlNode root = xmldoc.AppendChild(xmldoc.CreateElement("root"));

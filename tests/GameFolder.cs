@@ -78,6 +78,12 @@ namespace PngPlacement.Tests
             return m.Groups[1].Value.Split(',').Select(s => float.Parse(s.Trim(), CultureInfo.InvariantCulture)).ToArray();
         }
 
+        /// <summary>The first control line of a window print whose text starts with text.</summary>
+        public static string Control(string[] print, string text)
+        {
+            return print.First(l => l.Contains(" \"" + text));
+        }
+
         public static string Field(string line, string field)
         {
             Match m = Regex.Match(line, " " + field + @"=(\S+)");

@@ -80,6 +80,7 @@ namespace UnityEngine
             if (!enabled || Gui.layout || !Gui.Same(Gui.focus, r)) return text;
             foreach (char c in Player.typed)
                 text = c == '\b' ? (text.Length > 0 ? text.Substring(0, text.Length - 1) : text) : text + c;
+            Gui.Shows(text, null);
             return text;
         }
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue)
@@ -87,8 +88,9 @@ namespace UnityEngine
             Rect r;
             if (Gui.Control("Slider", null, value.ToString("0.###"), position, out r)) { Gui.Use(); Gui.hot = r; }
             if (!enabled || !Gui.IsHot(r)) return value;
-            float t = Mathf.Clamp01((Player.mouse.x - r.x) / r.width);
-            return leftValue + (rightValue - leftValue) * t;
+            value = leftValue + (rightValue - leftValue) * Mathf.Clamp01((Player.mouse.x - r.x) / r.width);
+            Gui.Shows(null, value.ToString("0.###"));
+            return value;
         }
         public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount, GUIStyle style)
         {
@@ -227,6 +229,13 @@ namespace UnityEngine.StandIn
 
         internal static bool Targets() { return !layout && (win == null ? int.MinValue : win.id) == target; }
         internal static void Use() { used = true; }
+        /// <summary>The control just drawn shows what its input made of it.</summary>
+        internal static void Shows(string text, string value)
+        {
+            if (current.Count == 0) return;
+            if (text != null) current[current.Count - 1].Text = text;
+            if (value != null) current[current.Count - 1].Value = value;
+        }
         internal static bool Same(Rect a, Rect b) { return a.width > 0 && a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
         internal static bool IsHot(Rect r) { return !layout && Same(hot, r) && Player.held[0]; }
 

@@ -11,7 +11,8 @@ namespace UnityEngine
     public class Object
     {
         internal bool destroyed;
-        public string name { get; set; }
+        string objectName;
+        public virtual string name { get { return objectName; } set { objectName = value; } }
 
         public static void Destroy(Object obj) { if ((object)obj != null) Engine.QueueDestroy(obj); }
         public static void DestroyImmediate(Object obj) { if ((object)obj != null) Engine.DestroyNow(obj); }
@@ -38,6 +39,8 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
+        /// <summary>A component is named after its game object.</summary>
+        public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         public Transform transform { get { return gameObject.transform; } }
         public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
     }
@@ -76,7 +79,6 @@ namespace UnityEngine
         {
             Component c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
-            c.name = name;
             components.Add(c);
             // A particle system always comes with its renderer.
             if (c is ParticleSystem && GetComponent<ParticleSystemRenderer>() == null) AddComponent(typeof(ParticleSystemRenderer));
@@ -416,6 +418,9 @@ namespace UnityEngine
         public void SetColor(string propertyName, Color value) { colors[propertyName] = value; }
         public void SetTexture(string propertyName, Texture value) { textures[propertyName] = value; }
         public Texture GetTexture(string propertyName) { Texture t; return textures.TryGetValue(propertyName, out t) ? t : null; }
+        /// <summary>The stand-in's shaders hold the properties that were set on the material.</summary>
+        public bool HasProperty(string propertyName) { return colors.ContainsKey(propertyName) || textures.ContainsKey(propertyName); }
+        public Color GetColor(string propertyName) { Color c; return colors.TryGetValue(propertyName, out c) ? c : Color.white; }
     }
 
     public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
