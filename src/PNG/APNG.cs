@@ -194,8 +194,8 @@ namespace CM3D2.PngPlacement.Plugin.PNG
         {
             float sa = src.a / 255f, da = dst.a / 255f * (1f - sa), a = sa + da;
             if (a <= 0f) return new Color32(0, 0, 0, 0);
-            return new Color32((byte)((src.r * sa + dst.r * da) / a), (byte)((src.g * sa + dst.g * da) / a),
-                (byte)((src.b * sa + dst.b * da) / a), (byte)(a * 255f + 0.5f));
+            return new Color32((byte)((src.r * sa + dst.r * da) / a + 0.5f), (byte)((src.g * sa + dst.g * da) / a + 0.5f),
+                (byte)((src.b * sa + dst.b * da) / a + 0.5f), (byte)(a * 255f + 0.5f));
         }
 
         /// <summary>One frame as a still PNG: the header sized to the frame, the shared chunks and its image data.</summary>

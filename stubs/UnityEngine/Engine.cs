@@ -145,8 +145,13 @@ namespace UnityEngine.StandIn
         {
             MethodInfo m = b.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
                 args.Select(a => a.GetType()).ToArray(), null);
-            if (m != null) m.Invoke(b, args);
+            if (m == null) return;
+            try { m.Invoke(b, args); }
+            catch (TargetInvocationException e) { Log(e.InnerException); }
         }
+
+        /// <summary>As in the engine, an exception in a message is logged and the frame goes on.</summary>
+        internal static void Log(Exception e) { Console.Error.WriteLine(e); }
 
         /// <summary>Runs one frame with the input the player handed in since the last one.</summary>
         public static void Frame()

@@ -198,7 +198,8 @@ namespace UnityEngine.StandIn
                 Record("Window", w.title, null, w.rect);
                 origins.Push(new Vector2(w.rect.x, w.rect.y));
                 clips.Push(w.rect);
-                w.func(w.id);
+                try { w.func(w.id); }
+                catch (Exception e) { Engine.Log(e); }
                 origins.Pop(); clips.Pop();
             }
             win = null;

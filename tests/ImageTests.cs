@@ -1,0 +1,114 @@
+using System.IO;
+using System.Linq;
+using CM3D2.PngPlacement.Plugin.PNG;
+using UnityEngine;
+using Xunit;
+using static PngPlacement.Tests.GameFolder;
+
+namespace PngPlacement.Tests
+{
+    /// <summary>Loading images and folders, APNG decoding and playback, reloading and the APNG cache.</summary>
+    public class ImageTests
+    {
+        static string Thumb(string output, int n) { return Print(output, n).First(l => l.Contains("(thumb)")).Split('"')[1]; }
+        static string Tex(string output, int n) { return Field(Object(Print(output, n), "anim.png/CM3D2 PngPlacement_Drag"), "tex"); }
+
+        [Fact]
+        public void ChoosesImagesWithAndWithoutFolders()
+        {
+            using (GameFolder game = new GameFolder().Image("red.png").Image("anim.png").Image("blue.png", "sub/blue.png"))
+            {
+                string output = game.Run("key p", "window CM3D2", "click >", "window CM3D2", "click >", "window CM3D2", "click >", "window CM3D2",
+                    "click フォルダ分け", "click \\root", "window", "click sub\\", "click >", "window CM3D2", "click \"sub\\\"", "click \\root", "click <", "click <", "window CM3D2");
+                Assert.Equal(new[] { "anim.png (thumb)", "red.png (thumb)", "sub\\blue.png (thumb)", "anim.png (thumb)" }, Enumerable.Range(1, 4).Select(i => Thumb(output, i)).ToArray());
+                Assert.Contains(Print(output, 1), l => l.Contains("Texture \"APNG\""));
+                Assert.Equal(new[] { "\\root", "sub\\" }, Print(output, 5).Where(l => l.Contains(" Item ")).Select(l => l.Split('"')[1]).ToArray());
+                Assert.Equal("sub\\blue.png (thumb)", Thumb(output, 6));
+                // Back in the root folder the subfolder's image is skipped.
+                Assert.Equal("anim.png (thumb)", Thumb(output, 7));
+            }
+        }
+
+        [Fact]
+        public void ApngBoardShowsItsFramesInTurn()
+        {
+            using (GameFolder game = new GameFolder().Image("anim.png"))
+            {
+                // The frames last 0.1, 0.1 and 0.2 seconds; a frame is 1/30 second.
+                string output = game.Run("key p", "click 配置", "objects anim", "frames 2", "objects anim", "frames 3", "objects anim", "frames 6", "objects anim",
+                        // Speed 0 holds the frame; 全APNGリセット goes back to the first.
+                    "drag @1202,514 to 1142,514 1", "objects anim", "frames 9", "objects anim", "click 固定速度", "click 全APNGリセット", "objects anim",
+                    // With fixed speed every frame lasts the mean, 0.133 seconds: 7 frames in, the second still shows.
+                    "click after \"APNG速度: \"", "paste \\b1", "frames 7", "objects anim",
+                    // At speed 2 three frames are 0.2 seconds of the animation.
+                    "click after \"APNG速度: \"", "paste \\b0", "click 全APNGリセット", "click after \"APNG速度: \"", "paste \\b2", "frames 3", "objects anim");
+                Assert.Equal(new[] { "anim.png#0", "anim.png#1", "anim.png#2", "anim.png#0" }, Enumerable.Range(1, 4).Select(i => Tex(output, i)).ToArray());
+                Assert.Equal(Tex(output, 5), Tex(output, 6));
+                Assert.Equal("anim.png#0", Tex(output, 7));
+                Assert.Equal("anim.png#1", Tex(output, 8));
+                Assert.Equal("anim.png#1", Tex(output, 9));
+            }
+        }
+
+        [Fact]
+        public void DecodesOffsetsBlendAndDispose()
+        {
+            APNG apng = new APNG(File.ReadAllBytes(Data("anim.png")));
+            Assert.Equal(new[] { 0.1f, 0.1f, 0.2f }, apng.delays);
+            Assert.All(apng.texs, t => Assert.Equal(40, t.width));
+            // Rows count from the bottom: (x, 39 - y) is pixel x, y of the file.
+            Color32 c = apng.texs[1].GetPixel(20, 19);
+            Assert.Equal(new byte[] { 127, 128, 0, 255 }, new[] { c.r, c.g, c.b, c.a });
+            Assert.Equal(255, ((Color32)apng.texs[1].GetPixel(5, 34)).r);
+            // Frame 1 cleared its square; frame 2 drew blue in the top-left corner.
+            Assert.Equal(0, ((Color32)apng.texs[2].GetPixel(20, 19)).a);
+            Assert.Equal(255, ((Color32)apng.texs[2].GetPixel(5, 34)).b);
+            Assert.Equal(255, ((Color32)apng.texs[2].GetPixel(35, 5)).r);
+        }
+
+        [Fact]
+        public void ReloadOffersNewImagesAndDropsBoardsOfRemovedOnes()
+        {
+            using (GameFolder game = new GameFolder().Image("red.png").Image("blue.png"))
+            {
+                string output = game.Run("key p", "click 配置", "click >", "click 配置", "objects PngPlacement_Drag",
+                    "put " + Data("green.png") + " new/green.png", "delete red.png", "click リロード", "objects PngPlacement_Drag", "window CM3D2", "click >", "window CM3D2");
+                Assert.Equal(2, Print(output, 1).Length);
+                Assert.Single(Print(output, 2));
+                Assert.Equal("blue.png", Field(Print(output, 2)[0], "tex"));
+                // The selection stays at the second place, which the new image now holds.
+                Assert.Equal("new\\green.png (thumb)", Thumb(output, 3));
+                Assert.Equal("blue.png (thumb)", Thumb(output, 4));
+            }
+        }
+
+        [Fact]
+        public void CacheIsWrittenThenReadUntilRebuilt()
+        {
+            using (GameFolder game = new GameFolder().Image("anim.png"))
+            {
+                // With the cache on, a reload writes anim.ppa. Then anim.png changes to two frames:
+                // the next reload still plays the three cached ones, and PPA再構築 rebuilds them.
+                string output = game.Run("key p", "click F", "frames 1", "click APNGキャッシュを生成", "click PNG", "click リロード",
+                    "put " + Data("anim2.png") + " anim.png", "click リロード", "click 配置", "frames 9", "objects anim",
+                    "click 選択オブジェクト削除", "click PPA再構築", "click リロード", "click 配置", "frames 9", "objects anim");
+                Assert.True(File.Exists(Path.Combine(game.ImageDir, "anim.ppa")));
+                Assert.Equal("anim.png#2", Tex(output, 1));
+                Assert.Equal("anim.png#1", Tex(output, 2));
+            }
+        }
+
+        [Fact]
+        public void StartsWithAnEmptyFolderOrAFileThatIsNotAnImage()
+        {
+            using (GameFolder empty = new GameFolder())
+            using (GameFolder bad = new GameFolder().Image("bad.png").Image("red.png"))
+            {
+                Assert.Contains(Print(empty.Run("key p", "window CM3D2"), 1), l => l.Contains("Label \"オブジェクト選択: -1\""));
+                string output = bad.Run("key p", "window CM3D2", "click >", "window CM3D2");
+                Assert.Equal("red.png (thumb)", Thumb(output, 1));
+                Assert.Equal("red.png (thumb)", Thumb(output, 2));
+            }
+        }
+    }
+}
