@@ -171,7 +171,7 @@ namespace PngPlacement.Example
         /// <summary>
         /// Where a command points: @X,Y is a screen point from the top-left corner, #N the control of
         /// that number in the window print, TEXT [N] the Nth control showing TEXT, after TEXT [N]
-        /// the control drawn next after that one, and
+        /// the control drawn next after that one (afterK TEXT the Kth after it), and
         /// object NAME the screen point of the first object whose path holds NAME.
         /// </summary>
         static Vector2 Target(List<string> a, int i)
@@ -187,15 +187,15 @@ namespace PngPlacement.Example
                 return ScreenPoint(go.transform.position);
             }
             GuiControl c;
-            bool after = a[i] == "after";
-            if (after) i++;
+            int after = a[i].StartsWith("after") ? (a[i] == "after" ? 1 : int.Parse(a[i].Substring(5))) : 0;
+            if (after > 0) i++;
             if (a[i].StartsWith("#") && a[i].Length > 1 && char.IsDigit(a[i][1])) c = Gui.LastFrame[int.Parse(a[i].Substring(1))];
             else
             {
                 int n = a.Count > i + 1 && a[i + 1].All(char.IsDigit) ? int.Parse(a[i + 1]) : 1;
                 c = Gui.LastFrame.Where(k => k.Text == a[i] && k.Kind != "Window").Skip(n - 1).First();
             }
-            if (after) c = Gui.LastFrame[Gui.LastFrame.IndexOf(c) + 1];
+            if (after > 0) c = Gui.LastFrame[Gui.LastFrame.IndexOf(c) + after];
             return new Vector2(c.Rect.x + c.Rect.width / 2, c.Rect.y + c.Rect.height / 2);
         }
 
@@ -264,10 +264,21 @@ namespace PngPlacement.Example
                     Vector3 centre = Vector3.zero;
                     foreach (ParticleSystem.Particle q in p) centre += q.position * (1f / p.Length);
                     sb.Append(" particles=").Append(p.Length).Append(" centre=").Append(centre).Append(" mode=").Append(psr.renderMode);
-                    if (p.Length > 0) sb.Append(" first=[size ").Append(p[0].size.ToString("F3")).Append(" color ").Append(p[0].color).Append(" speed ").Append(p[0].velocity.magnitude.ToString("F3")).Append("]");
+                    if (psr.renderMode == ParticleSystemRenderMode.Stretch) sb.Append(" stretch=").Append(psr.velocityScale.ToString("F3"));
+                    if (psr.renderMode == ParticleSystemRenderMode.Mesh)
+                    {
+                        Vector3[] v = psr.mesh.vertices;
+                        sb.Append(" quad=").Append((v.Max(q => q.x) - v.Min(q => q.x)).ToString("F3")).Append("x").Append((v.Max(q => q.y) - v.Min(q => q.y)).ToString("F3"));
+                    }
+                    if (p.Length > 0) sb.Append(" first=").Append(Describe(p[0])).Append(" last=").Append(Describe(p[p.Length - 1]));
                 }
                 output.WriteLine(sb.ToString());
             }
+        }
+
+        static string Describe(ParticleSystem.Particle p)
+        {
+            return "[size " + p.size.ToString("F3") + " color " + p.color + " velocity " + p.velocity + " pos " + p.position + " rotation " + p.rotation.ToString("F0") + "]";
         }
 
         static float Float(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
