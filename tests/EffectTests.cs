@@ -69,5 +69,82 @@ namespace PngPlacement.Tests
                 Assert.Contains("オブジェクト選択: 0", Control(Print(output, 5), "オブジェクト選択"));
             }
         }
+    
+        static byte[] Colour(string emitter, string which) { return Particle(emitter, which, "color").Select(f => (byte)f).ToArray(); }
+
+        [Fact]
+        public void ColourModesColourTheParticles()
+        {
+            using (GameFolder game = new GameFolder().Image("blue.png"))
+            {
+                string output = game.Run("key p", "click PS", "click 配置", "drag after3 \"赤: 255\" by -100,0 1", "frames 5", "objects blue",
+                    // Over life: start (0, 255, 255, 255), white in the middle, end (255, 0, 255, 0).
+                    "click None", "click Color", "click End", "drag after3 \"緑: 255\" by -100,0 1", "drag after3 \"透: 255\" by -100,0 1", "frames 40", "objects blue",
+                    // The middle colour is not one of the two random ones, so the choice goes back to the first.
+                    "click Mid", "window CM3D2", "click Color", "click \"Color By Speed\"", "frames 40", "objects blue", "window CM3D2",
+                    "click \"Color By Speed\"", "click \"Color By Life\"", "frames 40", "objects blue");
+                Assert.Equal(new byte[] { 0, 255, 255, 255 }, Colour(Emitter(output, 1), "first"));
+                // The oldest particle is near the end of its life, the newest near its start.
+                byte[] old = Colour(Emitter(output, 2), "first"), young = Colour(Emitter(output, 2), "last");
+                Assert.True(old[0] > 192 && old[1] < 96 && old[3] < 96, string.Join(",", old));
+                Assert.True(young[0] < 64 && young[1] == 255 && young[3] == 255, string.Join(",", young));
+                Assert.Contains("位置: 0.5", Control(Print(output, 3), "位置"));
+                // Random between the two colours, channel by channel.
+                byte[] mixed = Colour(Emitter(output, 4), "first");
+                Assert.NotEqual(new byte[] { 0, 255, 255, 255 }, mixed);
+                Assert.NotEqual(new byte[] { 255, 0, 255, 0 }, mixed);
+                Assert.Contains("Toggle \"色1\" on", Control(Print(output, 5), "色1"));
+                // Random colours with the alpha of the gradient.
+                Assert.True(Colour(Emitter(output, 6), "first")[3] < 96);
+                Assert.Equal(255, Colour(Emitter(output, 6), "last")[3]);
+            }
+        }
+    
+        static string FieldAfter(string[] print, string label)
+        {
+            return print[print.ToList().FindIndex(l => l.Contains("\"" + label + "\"")) + 1].Split('"')[1];
+        }
+
+        [Fact]
+        public void SpreadInnerSpreadAndSphereShapeWhereParticlesStart()
+        {
+            using (GameFolder game = new GameFolder().Image("blue.png"))
+            {
+                // Speed 0 keeps each particle where it started; 35 frames outlive the older ones.
+                string output = game.Run("key p", "click PS", "click 配置", "click after 発射速", "paste \\b0", "click after 発射位置(円):", "paste \\b\\b\\b0.5",
+                    "click after 位置内側:", "paste \\b0.4", "frames 35", "objects blue", "click 発射位置(円):", "frames 35", "objects blue",
+                    // An inner spread past the spread is cut back to it.
+                    "click after 位置内側:", "paste \\b\\b\\b0.8", "frames 1", "window CM3D2");
+                float[] p = Particle(Emitter(output, 1), "first", "pos");
+                Assert.Equal(0f, p[2], 3);
+                Assert.InRange(Math.Sqrt((p[0] + 0.5) * (p[0] + 0.5) + (p[1] - 1.8) * (p[1] - 1.8)), 0.399, 0.501);
+                float[] q = Particle(Emitter(output, 2), "first", "pos");
+                Assert.NotEqual(0f, q[2], 3);
+                Assert.InRange(Math.Sqrt((q[0] + 0.5) * (q[0] + 0.5) + (q[1] - 1.8) * (q[1] - 1.8) + q[2] * q[2]), 0.399, 0.501);
+                Assert.Equal("0.5", FieldAfter(Print(output, 3), "位置内側:"));
+            }
+        }
+
+        [Fact]
+        public void AngleSpeedScaleRotationAndLife()
+        {
+            using (GameFolder game = new GameFolder().Image("blue.png"))
+            {
+                // Angle 0 sends every particle straight along the forward axis.
+                string output = game.Run("key p", "click PS", "click 配置", "click after 発射角度:", "paste \\b\\b0", "click after 発射速", "paste \\b2",
+                    "click after スケール", "paste \\b\\b\\b0.2", "drag after3 \"回転: 0\" by 100,0 1", "click after 寿命:", "paste \\b2", "frames 70", "objects blue",
+                    // Random scale and speed take values between L and H.
+                    "click スケール", "click after スケールH:", "paste \\b\\b\\b0.4", "click 発射速", "click after 発射速H:", "paste \\b3", "frames 70", "objects blue");
+                string e = Emitter(output, 1);
+                Assert.Equal(new[] { 0f, 0f, 2f }, Particle(e, "first", "velocity"));
+                Assert.Equal(0.2f, Particle(e, "first", "size")[0], 3);
+                Assert.NotEqual(0f, Particle(e, "first", "rotation")[0]);
+                // 10 a second living 2 seconds.
+                Assert.InRange(Count(e), 18, 22);
+                e = Emitter(output, 2);
+                Assert.InRange(Particle(e, "first", "size")[0], 0.2f, 0.4f);
+                Assert.InRange(Particle(e, "first", "velocity")[2], 2f, 3f);
+            }
+        }
     }
 }
