@@ -263,7 +263,7 @@ namespace PngPlacement.Example
                     ps.GetParticles(p);
                     Vector3 centre = Vector3.zero;
                     foreach (ParticleSystem.Particle q in p) centre += q.position * (1f / p.Length);
-                    sb.Append(" particles=").Append(p.Length).Append(" centre=").Append(centre).Append(" mode=").Append(psr.renderMode);
+                    sb.Append(" particles=").Append(p.Length).Append(" centre=").Append(centre).Append(ps.isPlaying ? " playing" : " stopped").Append(" mode=").Append(psr.renderMode);
                     if (psr.renderMode == ParticleSystemRenderMode.Stretch) sb.Append(" stretch=").Append(psr.velocityScale.ToString("F3"));
                     if (psr.renderMode == ParticleSystemRenderMode.Mesh)
                     {

@@ -58,8 +58,9 @@ namespace CM3D2.PngPlacement.Plugin
                 psr.material.mainTexture = tex;
                 psr.material.renderQueue = dat.rq;
                 psr.renderMode = (ParticleSystemRenderMode)dat.rendermode;
-                if (psr.renderMode == ParticleSystemRenderMode.Mesh) psr.mesh = UnityEngine.Object.Instantiate(meshQuad);
-                else psr.velocityScale = dat.renderval;
+                // Every effect has its own quad, which the Mesh render mode resizes.
+                psr.mesh = UnityEngine.Object.Instantiate(meshQuad);
+                if (psr.renderMode != ParticleSystemRenderMode.Mesh) psr.velocityScale = dat.renderval;
 
                 GameObject goVisualize = GameObject.CreatePrimitive(PrimitiveType.Sphere);
                 goVisualize.name = PLUGIN_NAME + "_Effect";

@@ -146,5 +146,107 @@ namespace PngPlacement.Tests
                 Assert.InRange(Particle(e, "first", "velocity")[2], 2f, 3f);
             }
         }
+    
+        static float Speed(string emitter, string which) { return (float)Math.Sqrt(Particle(emitter, which, "velocity").Sum(c => c * c)); }
+
+        [Fact]
+        public void EmitModesBurstOnTheTimerOrAlternate()
+        {
+            using (GameFolder game = new GameFolder().Image("blue.png"))
+            {
+                string output = game.Run("key p", "click PS", "click 配置", "click after 量", "paste \\b\\b30", "click 量", "frames 3", "objects blue", "window CM3D2",
+                    "frames 3", "window CM3D2", "frames 30", "objects blue", "click 量:mode1", "frames 15", "objects blue", "frames 15", "objects blue", "frames 15", "objects blue");
+                // Mode 1: the system stops and bursts each time the timer runs out.
+                Assert.Contains(" stopped ", Emitter(output, 1));
+                float t1 = float.Parse(Control(Print(output, 2), "タイマー:").Split('"')[1].Substring(5), CultureInfo.InvariantCulture);
+                float t2 = float.Parse(Control(Print(output, 3), "タイマー:").Split('"')[1].Substring(5), CultureInfo.InvariantCulture);
+                Assert.Equal(t1 - 0.1f, t2, 2);
+                Assert.True(Count(Emitter(output, 4)) > 2);
+                // Mode 2: waits stopped for the first timer, then plays for the second.
+                string[] states = new[] { 5, 6, 7 }.Select(n => Emitter(output, n).Contains(" playing ") ? "playing" : "stopped").ToArray();
+                Assert.Contains("playing", states);
+                Assert.Contains("stopped", states);
+            }
+        }
+
+        [Fact]
+        public void SpeedOverLifeAndScaleByLifeOrSpeed()
+        {
+            using (GameFolder game = new GameFolder().Image("blue.png"))
+            {
+                string output = game.Run("key p", "click PS", "click 配置", "drag after3 \"加速度: 0\" by 100,0 1", "frames 35", "objects blue",
+                    "drag after3 \"加速度: 100\" by -100,0 1", "click サイズ/速度:0", "drag after3 \"サイズ/寿命:0\" by 100,0 1", "frames 35", "objects blue",
+                    "click サイズ/寿命:100", "click after 発射速", "paste \\b5", "frames 35", "objects blue");
+                // +100 speeds particles up as they age, -100 slows them down.
+                Assert.True(Speed(Emitter(output, 1), "first") > 10);
+                Assert.True(Speed(Emitter(output, 2), "first") < 0.5f);
+                // By life, +100 takes the size from 0.1 towards 0.5 as the particle ages.
+                Assert.True(Particle(Emitter(output, 2), "first", "size")[0] > 0.3f);
+                Assert.Equal(0.1f, Particle(Emitter(output, 2), "last", "size")[0], 3);
+                // By speed, speed 5 gives 0.1 + 0.4 * (5 - 1) / 9.
+                Assert.Equal(0.278f, Particle(Emitter(output, 3), "last", "size")[0], 2);
+            }
+        }
+
+        [Fact]
+        public void GravityPullsAlongItsDirectionAndVariesWhenRandom()
+        {
+            using (GameFolder game = new GameFolder().Image("blue.png"))
+            {
+                string output = game.Run("key p", "click PS", "click 配置", "click after 重力", "paste \\b5", "frames 35", "objects blue",
+                    "drag after3 重力向きX:0 by 100,0 1", "frames 35", "objects blue", "click 重力", "click after 重力H:", "paste \\b-5", "frames 35", "objects blue");
+                Assert.True(Particle(Emitter(output, 1), "first", "velocity")[1] < -10);
+                // Turned 180 degrees about x the arrow points up.
+                Assert.True(Particle(Emitter(output, 2), "first", "velocity")[1] > 10);
+                // Random between 5 and -5 it drifts, pulling less than a steady 5.
+                Assert.InRange(Particle(Emitter(output, 3), "first", "velocity")[1], -10f, 10f);
+            }
+        }
+
+        [Fact]
+        public void RandomPositionMovesTheStartAndRenderModesChangeTheRenderer()
+        {
+            using (GameFolder game = new GameFolder().Image("blue.png"))
+            {
+                string output = game.Run("key p", "click PS", "click 配置", "click →", "frames 1", "click 発射位置自動移動", "frames 1", "click after 幅X", "paste \\b1",
+                    "click after 移動速度", "paste \\b5", "frames 40", "objects blue",
+                    "click Billboard", "click \"Stretched Billboard\"", "click after 引延し量", "paste \\b\\b\\b0.5", "frames 2", "objects blue",
+                    "click \"Stretched Billboard\"", "click Mesh", "frames 1", "objects blue", "click 幅X", "click after 幅Y", "paste \\b0.5", "click +10", "frames 1", "objects blue",
+                    "click Mesh", "click \"Vertical Billboard\"", "frames 1", "objects blue");
+                // The start drifts along x by up to 1 at 0.05 a frame, so the particles no longer centre on the emitter.
+                Assert.True(Math.Abs(Vec(Emitter(output, 1), "centre")[0] + 0.5f) > 0.2f);
+                Assert.Equal("Stretch", Field(Emitter(output, 2), "mode"));
+                Assert.Equal("0.500", Field(Emitter(output, 2), "stretch"));
+                Assert.Equal("1.000x1.000", Field(Emitter(output, 3), "quad"));
+                Assert.Equal("1.000x0.500", Field(Emitter(output, 4), "quad"));
+                Assert.Equal("3210", Field(Emitter(output, 4), "rq"));
+                Assert.Equal("VerticalBillboard", Field(Emitter(output, 5), "mode"));
+            }
+        }
+    
+        [Fact]
+        public void ArrowsClickDragAttachAndAlignOnEffects()
+        {
+            using (GameFolder game = new GameFolder().Image("blue.png"))
+            {
+                const string HANDLE = "blue.png/CM3D2 PngPlacement_Effect";
+                string output = game.Run("key p", "click PS", "click 配置", "click 配置", "click ⇔", "hold 右 100", "click 向き非表示", "click 重力非表示", "objects Arrow",
+                    "click 向き表示", "objects Arrow", "click クリック選択", "click object " + HANDLE, "window CM3D2",
+                    "click ドラッグ開始", "drag object " + HANDLE + " by 0,-50", "objects PngPlacement_Effect",
+                    "click skeleton&kosi", "click \"k_head&Bip01 Head\"", "maid 0 move 0,0,1", "objects PngPlacement_Effect",
+                    "click ※", "frames 1", "click PS 2", "click ALL", "click H", "click X", "objects PngPlacement_Effect");
+                Assert.All(Print(output, 1).Where(l => !l.StartsWith("CM3D2 PngPlacement_Arrow ")), l => Assert.Contains(" inactive ", l));
+                // The direction arrows hang under each emitter; the gravity arrows stay hidden.
+                Assert.All(Print(output, 2).Where(l => l.StartsWith("blue.png/")), l => Assert.Contains(" active ", l));
+                Assert.All(Print(output, 2).Where(l => l.StartsWith("CM3D2 PngPlacement_Arrow/")), l => Assert.Contains(" inactive ", l));
+                Assert.Contains("オブジェクト選択: 0", Control(Print(output, 3), "オブジェクト選択"));
+                Assert.Equal(new[] { -0.5f, 2f, 0f }, Vec(Print(output, 4)[0], "pos"));
+                Assert.Equal(new[] { -0.5f, 2f, 1f }, Vec(Object(Print(output, 5), "Maid Maid A/body/k_head/CM3D2 PngPlacement_head/" + HANDLE), "pos"));
+                // Lined up on the larger x, the attached effect's.
+                Assert.All(Print(output, 6), l => Assert.Equal(-0.5f, Vec(l, "pos")[0], 3));
+                // Selected in the align window, the handles show the spectrum shader.
+                Assert.All(Print(output, 6), l => Assert.Equal("spectrumanime", Field(l, "shader")));
+            }
+        }
     }
 }

@@ -81,5 +81,27 @@ namespace PngPlacement.Tests
                 Assert.True(File.Exists(Path.Combine(game.ImageDir, "anim.ppa")));
             }
         }
+    
+        [Fact]
+        public void EffectSetKeepsTheParticleSettings()
+        {
+            using (GameFolder game = new GameFolder().Image("blue.png"))
+            {
+                string output = game.Run("key p", "click PS", "click 配置", "click →", "click after 発射速", "paste \\b2", "click after 寿命:", "paste \\b3",
+                    "drag after3 \"赤: 255\" by -100,0 1", "click 発射位置自動移動", "click Billboard", "click Mesh", "click ⇔", "hold 上 10",
+                    "click F", "frames 1", "click \"Target: PNG\"", "click 新規保存", "click after 名前", "paste fx", "click 保存実行", "click キャンセル",
+                    "click PS", "click 選択オブジェクト削除", "click F", "click fx", "click fx 2", "frames 1", "click PS", "frames 1", "window CM3D2", "objects blue");
+                string[] window = Print(output, 1);
+                Assert.Equal("2", window[window.ToList().FindIndex(l => l.Contains("\"発射速\"")) + 1].Split('"')[1]);
+                Assert.Equal("3", window[window.ToList().FindIndex(l => l.Contains("\"寿命:\"")) + 1].Split('"')[1]);
+                Assert.Contains("赤: 0", Control(window, "赤"));
+                Assert.Contains("Toggle \"発射位置自動移動\" on", Control(window, "発射位置自動移動"));
+                Assert.Contains(window, l => l.Contains("Button \"Mesh\""));
+                string emitter = Print(output, 2).First(l => l.Contains(" particles="));
+                Assert.Equal(new[] { -0.5f, 1.82f, 0f }, Vec(emitter, "pos"));
+                Assert.Equal("Mesh", Field(emitter, "mode"));
+                Assert.Equal("fx", Xml(game).SelectSingleNode("root/effectsets/itemset").Attributes["name"].Value);
+            }
+        }
     }
 }
