@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using CM3D2.PngPlacement.Plugin.PNG;
@@ -36,7 +37,7 @@ namespace PngPlacement.Tests
             {
                 // The frames last 0.1, 0.1 and 0.2 seconds; a frame is 1/30 second.
                 string output = game.Run("key p", "click 配置", "objects anim", "frames 2", "objects anim", "frames 3", "objects anim", "frames 6", "objects anim",
-                        // Speed 0 holds the frame; 全APNGリセット goes back to the first.
+                    // Speed 0 holds the frame; 全APNGリセット goes back to the first.
                     "drag @1202,514 to 1142,514 1", "objects anim", "frames 9", "objects anim", "click 固定速度", "click 全APNGリセット", "objects anim",
                     // With fixed speed every frame lasts the mean, 0.133 seconds: 7 frames in, the second still shows.
                     "click after \"APNG速度: \"", "paste \\b1", "frames 7", "objects anim",
@@ -57,13 +58,14 @@ namespace PngPlacement.Tests
             Assert.Equal(new[] { 0.1f, 0.1f, 0.2f }, apng.delays);
             Assert.All(apng.texs, t => Assert.Equal(40, t.width));
             // Rows count from the bottom: (x, 39 - y) is pixel x, y of the file.
-            Color32 c = apng.texs[1].GetPixel(20, 19);
+            Func<int, int, int, Color32> at = (f, x, y) => apng.texs[f].GetPixels32()[y * 40 + x];
+            Color32 c = at(1, 20, 19);
             Assert.Equal(new byte[] { 127, 128, 0, 255 }, new[] { c.r, c.g, c.b, c.a });
-            Assert.Equal(255, ((Color32)apng.texs[1].GetPixel(5, 34)).r);
+            Assert.Equal(255, at(1, 5, 34).r);
             // Frame 1 cleared its square; frame 2 drew blue in the top-left corner.
-            Assert.Equal(0, ((Color32)apng.texs[2].GetPixel(20, 19)).a);
-            Assert.Equal(255, ((Color32)apng.texs[2].GetPixel(5, 34)).b);
-            Assert.Equal(255, ((Color32)apng.texs[2].GetPixel(35, 5)).r);
+            Assert.Equal(0, at(2, 20, 19).a);
+            Assert.Equal(255, at(2, 5, 34).b);
+            Assert.Equal(255, at(2, 35, 5).r);
         }
 
         [Fact]

@@ -24,7 +24,6 @@ namespace UnityEngine
     public sealed class Time
     {
         public static float deltaTime { get { return Engine.DeltaTime; } }
-        public static float time { get; internal set; }
     }
 
     public sealed class Screen
@@ -57,7 +56,6 @@ namespace UnityEngine.StandIn
         public static void Scroll(float axis) { pendingWheel += axis; }
         /// <summary>Text for the focused text field; '\b' deletes the last character.</summary>
         public static void Type(string text) { pendingTyped += text; }
-        public static bool IsHeld(int button) { return held[button]; }
 
         internal static void BeginFrame()
         {
@@ -157,7 +155,6 @@ namespace UnityEngine.StandIn
         public static void Frame()
         {
             Player.BeginFrame();
-            Time.time += DeltaTime;
             FrameCount++;
             foreach (MonoBehaviour b in Live())
                 if (started.Add(b)) Send(b, "Start");

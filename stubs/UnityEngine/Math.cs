@@ -41,7 +41,6 @@ namespace UnityEngine
         {
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
-        public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
@@ -78,7 +77,6 @@ namespace UnityEngine
         {
             return AngleAxis(e.y, Vector3.up) * AngleAxis(e.x, Vector3.right) * AngleAxis(e.z, Vector3.forward);
         }
-        public static Quaternion Euler(float x, float y, float z) { return Euler(new Vector3(x, y, z)); }
 
         public static Quaternion Inverse(Quaternion q)
         {
@@ -186,7 +184,6 @@ namespace UnityEngine
         public float b;
         public float a;
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public Color(float r, float g, float b) : this(r, g, b, 1f) { }
         public static Color white { get { return new Color(1, 1, 1, 1); } }
         public static Color black { get { return new Color(0, 0, 0, 1); } }
         public static Color green { get { return new Color(0, 1, 0, 1); } }
@@ -254,9 +251,8 @@ namespace UnityEngine
 
     public sealed class Random
     {
-        static System.Random rng = new System.Random(1);
         /// <summary>The stand-in's sequence starts from a fixed seed, so a run can be repeated.</summary>
-        public static void InitState(int seed) { rng = new System.Random(seed); }
+        static readonly System.Random rng = new System.Random(1);
         public static float value { get { return (float)rng.NextDouble(); } }
         /// <summary>Both ends included; the bounds may come in either order.</summary>
         public static float Range(float min, float max) { return min + (max - min) * (float)rng.NextDouble(); }

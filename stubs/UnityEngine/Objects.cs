@@ -67,7 +67,6 @@ namespace UnityEngine
 
         public Transform transform { get { return (Transform)components[0]; } }
         public int layer { get; set; }
-        public bool activeSelf { get { return active; } }
         public bool activeInHierarchy
         {
             get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
@@ -115,7 +114,6 @@ namespace UnityEngine
 
         public Transform parent { get { return parentTrs; } set { SetParent(value, true); } }
         public Transform root { get { return parentTrs == null ? this : parentTrs.root; } }
-        public int childCount { get { return children.Count; } }
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -315,8 +313,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public float distance { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public static class Physics
@@ -349,7 +345,6 @@ namespace UnityEngine
                 if (miss) continue;
                 best = t0;
                 hitInfo.collider = c;
-                hitInfo.distance = t0;
             }
             return hitInfo.collider != null;
         }
@@ -455,7 +450,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) { pixels[y * width + x] = color; }
-        public Color GetPixel(int x, int y) { return pixels[y * width + x]; }
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
         public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
         public void Apply() { }
