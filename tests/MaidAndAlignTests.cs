@@ -102,7 +102,7 @@ namespace PngPlacement.Tests
                 // Board 0 is attached to maid A; board 1 stays at x -0.5 and board 2 moves to -0.4.
                 string output = game.Run("key p", "click 配置", "click skeleton&kosi", "click \"k_head&Bip01 Head\"", "click 配置", "click 配置", "click ⇔", "hold 左 50",
                     "click ※", "frames 1", "click 全て", "click アタッチ", "click ALL", "window", "click ALL", "click アタッチ", "click アタッチ以外", "click ALL",
-                    "click X 3", "window", "click △", "window");
+                    "click X 3", "window", "click △", "window", "click after skeleton&kosi", "window");
                 Assert.Equal(new[] { "on", "off", "off" }, Rows(Print(output, 1), "Toggle \"\" "));
                 // Sorting the two free boards by x puts them after the rest, larger x first.
                 Assert.Equal(new[] { "-0.500/1.800/0.000", "-0.400/1.800/0.000", "-0.500/1.800/0.000" }, Rows(Print(output, 2), "Label \"-"));
@@ -110,6 +110,9 @@ namespace PngPlacement.Tests
                 // △ moves the selected block up one place.
                 Assert.Equal(new[] { "-0.400/1.800/0.000", "-0.500/1.800/0.000", "-0.500/1.800/0.000" }, Rows(Print(output, 3), "Label \"-"));
                 Assert.Equal("k_head&Bip01 Head", Rows(Print(output, 3), "Label \"k_head", "Label \"skeleton")[2]);
+                // A click on a row drops it from the selection and makes it current.
+                Assert.Equal(new[] { "off", "on", "off" }, Rows(Print(output, 4), "Toggle \"\" "));
+                Assert.Contains("オブジェクト選択: 0", Control(Print(output, 4), "オブジェクト選択"));
             }
         }
 

@@ -104,7 +104,8 @@ namespace UnityEngine.StandIn
             Send(b, "Awake");
         }
 
-        internal static void QueueDestroy(Object o) { if (!destroyQueue.Contains(o)) destroyQueue.Add(o); }
+        /// <summary>Locked, as a finalizer may call Destroy from the collector's thread.</summary>
+        internal static void QueueDestroy(Object o) { lock (destroyQueue) if (!destroyQueue.Contains(o)) destroyQueue.Add(o); }
         internal static void DestroyNow(Object o)
         {
             if (o.destroyed) return;
@@ -125,12 +126,13 @@ namespace UnityEngine.StandIn
         }
         static void FlushDestroyed()
         {
-            while (destroyQueue.Count > 0)
+            Object[] queued;
+            lock (destroyQueue)
             {
-                Object o = destroyQueue[0];
-                destroyQueue.RemoveAt(0);
-                DestroyNow(o);
+                queued = destroyQueue.ToArray();
+                destroyQueue.Clear();
             }
+            foreach (Object o in queued) DestroyNow(o);
         }
 
         static IEnumerable<MonoBehaviour> Live()
