@@ -282,6 +282,7 @@ namespace CM3D2.PngPlacement.Plugin
 				switch (selmode) {
 					case SelectMode.png:
 						if (isFolderMode) {
+							if (iPngSel < 0) iPngSel = 0;
 							// iTemp records where the search began, and the loop stops once the
 							// index returns to it. Because the match test runs first, the starting
 							// image stays selected if it is the only match.
@@ -362,6 +363,7 @@ namespace CM3D2.PngPlacement.Plugin
 				switch (selmode) {
 					case SelectMode.png:
 						if (isFolderMode) {
+							if (iPngSel < 0) iPngSel = 0;
 							int iTemp = iPngSel;
 							while (true) {
 								// Stepping backward wraps from 0 to the last image.

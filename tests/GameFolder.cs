@@ -47,8 +47,11 @@ namespace PngPlacement.Tests
             using (Process p = Process.Start(psi))
             {
                 var err = p.StandardError.ReadToEndAsync();
-                string output = p.StandardOutput.ReadToEnd();
+                var read = p.StandardOutput.ReadToEndAsync();
+                // A script that hangs the game fails instead of hanging the tests.
+                if (!p.WaitForExit(60000)) p.Kill();
                 p.WaitForExit();
+                string output = read.Result;
                 Assert.True(p.ExitCode == 0 && err.Result == string.Empty, output + err.Result);
                 Assert.DoesNotContain("\n! ", "\n" + output);
                 return output;

@@ -12,7 +12,7 @@ namespace PngPlacement.Tests
     public class ImageTests
     {
         static string Thumb(string output, int n) { return Print(output, n).First(l => l.Contains("(thumb)")).Split('"')[1]; }
-        static string Tex(string output, int n) { return Field(Object(Print(output, n), "anim.png/CM3D2 PngPlacement_Drag"), "tex"); }
+        static string Tex(string output, int n, string image = "anim.png") { return Field(Object(Print(output, n), image + "/CM3D2 PngPlacement_Drag"), "tex"); }
 
         [Fact]
         public void ChoosesImagesWithAndWithoutFolders()
@@ -27,6 +27,18 @@ namespace PngPlacement.Tests
                 Assert.Equal("sub\\blue.png (thumb)", Thumb(output, 6));
                 // Back in the root folder the subfolder's image is skipped.
                 Assert.Equal("anim.png (thumb)", Thumb(output, 7));
+            }
+        }
+
+        [Fact]
+        public void FolderWithoutImagesLetsTheNextPressesGoOn()
+        {
+            using (GameFolder game = new GameFolder().Image("red.png", "sub/a.png").Image("blue.png", "sub/b.png"))
+            {
+                // \root holds no image: the first > finds none, and the next > and < must not loop for ever.
+                string output = game.Run("key p", "click フォルダ分け", "click >", "click >", "click <",
+                    "click \\root", "click sub\\", "click >", "click 配置", "objects .png");
+                Assert.Single(Print(output, 1), l => l.StartsWith("sub\\b.png/CM3D2 PngPlacement_Drag "));
             }
         }
 
@@ -48,6 +60,22 @@ namespace PngPlacement.Tests
                 Assert.Equal("anim.png#0", Tex(output, 7));
                 Assert.Equal("anim.png#1", Tex(output, 8));
                 Assert.Equal("anim.png#1", Tex(output, 9));
+            }
+        }
+
+        [Fact]
+        public void ApngMovesOnAsManyFramesAsTheTimeCovers()
+        {
+            using (GameFolder game = new GameFolder().Image("ten.png"))
+            {
+                // Ten frames of 0.1 seconds: at speed 10 a game frame is 0.33 seconds of the animation.
+                string output = game.Run("key p", "click 配置", "click after \"APNG速度: \"", "paste \\b10", "objects ten", "frames 1", "objects ten", "frames 1", "objects ten",
+                    // Back at speed 1 (|), six game frames are 0.2 seconds: no time piles up from speed 10.
+                    "click after3 \"APNG速度: \"", "objects ten", "frames 6", "objects ten");
+                int[] shown = Enumerable.Range(1, 5).Select(i => int.Parse(Tex(output, i, "ten.png").Split('#')[1])).ToArray();
+                Assert.InRange((shown[1] - shown[0] + 10) % 10, 3, 4);
+                Assert.InRange((shown[2] - shown[1] + 10) % 10, 3, 4);
+                Assert.InRange((shown[4] - shown[3] + 10) % 10, 2, 3);
             }
         }
 

@@ -291,18 +291,18 @@ namespace CM3D2.PngPlacement.Plugin.PNG
         {
             if (apng == null || apng.texs.Length == 0) return false;
             timer += Time.deltaTime * speed;
-            float delay = apng.delays[currentFrame];
-            if (isFixedSpeed)
+            float lap = 0f;
+            foreach (float d in apng.delays) lap += d;
+            // As many frames as the time covers, each with its own delay (固定速度: the mean).
+            while (apng.texs.Length > 1)
             {
-                delay = 0f;
-                foreach (float d in apng.delays) delay += d;
-                delay /= apng.delays.Length;
-            }
-            if (timer >= delay && apng.texs.Length > 1)
-            {
+                float delay = isFixedSpeed ? lap / apng.delays.Length : apng.delays[currentFrame];
+                if (timer < delay) break;
                 timer -= delay;
                 currentFrame = (currentFrame + 1) % apng.texs.Length;
                 changed = true;
+                // Frames that take no time at all move on one a call.
+                if (lap <= 0f) break;
             }
             bool b = changed;
             changed = false;
