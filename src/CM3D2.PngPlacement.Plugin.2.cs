@@ -358,7 +358,8 @@ namespace CM3D2.PngPlacement.Plugin
                 {
                     _stack.Clear();
                     _stack.Push(recentAdd);
-                    return true;
+                    // Nothing older is left beneath it for Undo or Redo to step back to.
+                    return false;
                 }
 
                 // Entries are matched by GUID, not by index, because selection order may differ
@@ -377,7 +378,8 @@ namespace CM3D2.PngPlacement.Plugin
                     }
                 }
                 //できないんだけど、あえてここで処理してないだけ
-                return true;
+                // The top already holds this state; true only if an older entry lies beneath it.
+                return _stack.Count > 1;
             }
             
             Stack<Recent> GetStack(bool bParticle, bool bUndo, bool bClearRedo)
@@ -535,6 +537,8 @@ namespace CM3D2.PngPlacement.Plugin
                 if (bShow)
                 {
                     //前に存在していたら消す
+                    // Its targets are let go first, so they are not destroyed with it.
+                    ClearRotateTarget();
                     if (gizmo != null) DestroyImmediate(gizmo);
                     if (goGizmo != null) DestroyImmediate(goGizmo);
 
@@ -596,7 +600,7 @@ namespace CM3D2.PngPlacement.Plugin
                     // When the handle is hidden, or fewer than two objects are found, rotate mode
                     // ends and the handle is removed.
                     bRotate = false;
-                    ShowRotateObject(false, false);
+                    ShowRotateObject(false, bParticle);
                 }
                 else
                 {

@@ -243,7 +243,7 @@ namespace CM3D2.PngPlacement.Plugin {
                 if (isCacheAPNG) isUpdateAPNGCache = GUI.Toggle(rectControl, isUpdateAPNGCache, "PPA再構築", GUIMgr.gsToggle);
 
                 // 再読み込み
-                rectControl.x = rectControl.width;
+                rectControl.x += rectControl.width;
                 rectControl.width =GUIMgr.fontSize * 5;
                 if (GUI.Button(rectControl, "リロード", GUIMgr.gsButton)) {
                     im.Reload();
@@ -2413,6 +2413,7 @@ namespace CM3D2.PngPlacement.Plugin {
                         delegate() {
                             if (bPngMode) pm.SaveSetNew(pm.sNameTmp);
                             else em.SaveSetNew(em.sNameTmp);
+                            bNameInput = false;
                         },
                         delegate() {
                             bNameInput = false;
@@ -2429,6 +2430,7 @@ namespace CM3D2.PngPlacement.Plugin {
                         delegate() {
                             if (bPngMode) pm.SaveSet();
                                 else em.SaveSet();
+                            bConfirm = false;
                         },
                         delegate() {
                             bConfirm = false;
@@ -2449,6 +2451,7 @@ namespace CM3D2.PngPlacement.Plugin {
                             // only difference between saving a new set and renaming is that flag.
                             if (bPngMode) pm.SaveSetNew(pm.sNameTmp, true);
                                 else em.SaveSetNew(em.sNameTmp, true);
+                            bNameInput = false;
                         },
                         delegate() {
                             bNameInput = false;
@@ -2465,6 +2468,7 @@ namespace CM3D2.PngPlacement.Plugin {
                         delegate() {
                             if (bPngMode) pm.DeleteSet();
                                 else em.DeleteSet();
+                            bConfirm = false;
                             },
                         delegate() {
                             bConfirm = false;

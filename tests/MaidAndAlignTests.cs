@@ -64,6 +64,20 @@ namespace PngPlacement.Tests
         }
 
         [Fact]
+        public void UndoAndRedoWithNothingOlderToGoBackToLeaveTheBoards()
+        {
+            using (GameFolder game = new GameFolder().Image("red.png"))
+            {
+                // Redo after the board at -0.3 is deleted, then Undo after lining up on y moved nothing.
+                string output = game.Run("key p", "click 配置", "click 配置", "click ⇔", "hold 左 25", "click 配置", "hold 左 100", "click ※", "frames 1", "click ALL",
+                    "click X", "click Undo", "click 選択オブジェクト削除", "click ReDo", "objects red.png", "click Y", "click Undo", "objects red.png", "window \"\"");
+                Assert.Equal(new[] { -0.5f, -0.45f }, Xs(Print(output, 1)));
+                Assert.Equal(new[] { -0.5f, -0.45f }, Xs(Print(output, 2)));
+                Assert.Contains("UndoP: 0/RedoP: 0", Control(Print(output, 3), "UndoP"));
+            }
+        }
+
+        [Fact]
         public void GizmoTurnsTheGroupAboutItsCentre()
         {
             using (GameFolder game = new GameFolder().Image("red.png"))
@@ -75,6 +89,22 @@ namespace PngPlacement.Tests
                 Assert.Equal(new[] { -0.45f, 1.75f, 0f }, Vec(turned[0], "pos"));
                 Assert.Equal(new[] { -0.45f, 1.85f, 0f }, Vec(turned[1], "pos"));
                 Assert.Equal(new[] { -0.5f, -0.4f }, Xs(Print(output, 2)));
+            }
+        }
+
+        [Fact]
+        public void HandleShownAgainKeepsItsBoardsAndAnEffectTurnIsUndone()
+        {
+            using (GameFolder game = new GameFolder().Image("red.png"))
+            {
+                // In rotate mode one of two boards is deleted; a new board joins the one left and rotate goes on again.
+                string output = game.Run("key p", "click 配置", "click 配置", "click ⇔", "hold 左 50", "click ※", "frames 1", "click ALL", "click 回転",
+                    "click 選択オブジェクト削除", "frames 1", "click 配置", "click after skeleton&kosi 3", "click 回転", "objects red.png");
+                Assert.Equal(2, Print(output, 1).Count(l => l.StartsWith("New Game Object/red.png ")));
+                // Effects turned, then the align window closed: the turn is one undo step.
+                output = game.Run("key p", "click PS", "click 配置", "click 配置", "click ⇔", "hold 左 50", "click ※", "frames 1", "click PS 2", "click ALL", "click 回転",
+                    "gizmo turn 0,0,90", "click ※", "frames 1", "click ※", "frames 1", "click Undo", "objects red.png");
+                Assert.Equal(new[] { -0.5f, -0.4f }, Xs(Print(output, 1)));
             }
         }
 

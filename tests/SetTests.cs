@@ -23,10 +23,10 @@ namespace PngPlacement.Tests
             {
                 string output = game.Run("key p", "click 配置", "click > 3", "click skeleton&kosi", "click \"k_head&Bip01 Head\"", "click after \"APNG速度: \"", "paste \\b3",
                     "click >", "click 配置", "click after \"スケール: \"", "paste \\b2", "click unlite 2", "click \"lite3d2  - 立体用 自己発光\"", "click after \"赤: 255\"",
-                    "click F", "frames 1", "click 新規保存", "click after 名前", "paste set1", "click 保存実行", "click キャンセル",
-                    "click PNG", "click ⇔", "hold 上 10", "click F", "frames 1", "click 上書保存", "click 上書実行", "click キャンセル",
+                    "click F", "frames 1", "click 新規保存", "click after 名前", "paste set1", "click 保存実行",
+                    "click PNG", "click ⇔", "hold 上 10", "click F", "frames 1", "click 上書保存", "click 上書実行",
                     "click PNG", "click 選択オブジェクト削除", "click F", "click set1", "click set1 2", "objects .png", "click PNG", "window CM3D2",
-                    "click F", "click 名前変更", "click after 名前", "paste \\b\\b\\b\\bset2", "click 名前変更 2", "click キャンセル", "window CM3D2");
+                    "click F", "click 名前変更", "click after 名前", "paste \\b\\b\\b\\bset2", "click 名前変更 2", "window CM3D2");
                 string[] scene = Print(output, 1);
                 string red = Object(scene, "red.png/CM3D2 PngPlacement_Drag");
                 Assert.Equal(new[] { 0.5f, 1.82f, 0f }, Vec(red, "pos"));
@@ -40,7 +40,7 @@ namespace PngPlacement.Tests
                 Assert.Contains(Print(output, 3), l => l.Contains("Button \"set2\""));
                 XmlNodeList sets = Xml(game).SelectNodes("root/itemsets/itemset");
                 Assert.Equal("set2", sets.Cast<XmlElement>().Single().GetAttribute("name"));
-                output = game.Run("key p", "click F", "frames 1", "click \"- - -\"", "click set2", "click 削除", "click 削除実行", "click キャンセル", "window CM3D2");
+                output = game.Run("key p", "click F", "frames 1", "click \"- - -\"", "click set2", "click 削除", "click 削除実行", "window CM3D2");
                 Assert.Contains(Print(output, 1), l => l.Contains("Button \"- - -\""));
                 Assert.Empty(Xml(game).SelectNodes("root/itemsets/itemset"));
             }
@@ -89,7 +89,7 @@ namespace PngPlacement.Tests
             {
                 string output = game.Run("key p", "click PS", "click 配置", "click →", "click after 発射速", "paste \\b2", "click after 寿命:", "paste \\b3",
                     "drag after3 \"赤: 255\" by -100,0 1", "click 発射位置自動移動", "click Billboard", "click Mesh", "click ⇔", "hold 上 10",
-                    "click F", "frames 1", "click \"Target: PNG\"", "click 新規保存", "click after 名前", "paste fx", "click 保存実行", "click キャンセル",
+                    "click F", "frames 1", "click \"Target: PNG\"", "click 新規保存", "click after 名前", "paste fx", "click 保存実行",
                     "click PS", "click 選択オブジェクト削除", "click F", "click fx", "click fx 2", "frames 1", "click PS", "frames 1", "window CM3D2", "objects blue");
                 string[] window = Print(output, 1);
                 Assert.Equal("2", window[window.ToList().FindIndex(l => l.Contains("\"発射速\"")) + 1].Split('"')[1]);
