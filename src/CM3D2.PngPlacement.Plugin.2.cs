@@ -641,6 +641,7 @@ namespace CM3D2.PngPlacement.Plugin
                 {
                     // SetParent keeps each object's world position, so joining the handle does not
                     // move it.
+                    dicRotateParent[goAdd.transform] = goAdd.transform.parent;
                     goAdd.transform.SetParent(goGizmo.transform);
                 }
             }
@@ -662,6 +663,12 @@ namespace CM3D2.PngPlacement.Plugin
                 if (goGizmo == null) return;
                 //すでに回転モードになっているGameObjectは配置が変わってしまう可能性があるため何もしない。
                 goGizmo.transform.DetachChildren();
+                // Each target goes back under its old parent, so an attached one follows its maid again.
+                foreach (var kv in dicRotateParent)
+                {
+                    if (kv.Key != null) kv.Key.SetParent(kv.Value, true);
+                }
+                dicRotateParent.Clear();
             }
 
             public void Show(bool bShow)

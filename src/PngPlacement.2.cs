@@ -331,6 +331,8 @@ namespace CM3D2.PngPlacement.Plugin
 
             private GameObject goGizmo { get; set; }
             private GizmoRender gizmo { get; set; }
+            // The parent each rotate target had before it joined the handle, such as a maid's attach point.
+            private Dictionary<Transform, Transform> dicRotateParent = new Dictionary<Transform, Transform>();
 
             public AlignMgr(ComboBox _combo)
             {

@@ -89,6 +89,10 @@ namespace PngPlacement.Tests
                 Assert.Equal(new[] { -0.45f, 1.75f, 0f }, Vec(turned[0], "pos"));
                 Assert.Equal(new[] { -0.45f, 1.85f, 0f }, Vec(turned[1], "pos"));
                 Assert.Equal(new[] { -0.5f, -0.4f }, Xs(Print(output, 2)));
+                // Boards attached to maid A's head are turned; they stay attached and follow her step.
+                output = game.Run("key p", "click 配置", "click skeleton&kosi", "click \"k_head&Bip01 Head\"", "click 配置", "click skeleton&kosi", "click \"k_head&Bip01 Head\"",
+                    "click ⇔", "hold 左 50", "click ※", "frames 1", "click ALL", "click 回転", "gizmo turn 0,0,90", "click ※", "frames 1", "maid 0 move 0,0,1", "frames 1", "objects red.png");
+                Assert.Equal(new[] { 1f, 1f }, Print(output, 1).Where(l => l.StartsWith("Maid Maid A/body/k_head/CM3D2 PngPlacement_head/red.png ")).Select(l => Vec(l, "pos")[2]));
             }
         }
 
