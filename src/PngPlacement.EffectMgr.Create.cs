@@ -125,8 +125,8 @@ namespace CM3D2.PngPlacement.Plugin
                     psRenderBool = dat.renderbool,
                     psRenderVal = dat.renderval,
                     speedOverLife = dat.speedoverlife,
-                    scaleBySomething = dat.scaleby,
-                    isScaleBySomething = dat.isscaleby,
+                    scaleByLifeOrSpeed = dat.scaleby,
+                    isScaleByLife = dat.isscaleby,
                     attach = AttachPoint.none,
                     isRandomPos = dat.israndomepos,
                     randomPos = dat.randompos,
@@ -227,8 +227,8 @@ namespace CM3D2.PngPlacement.Plugin
                 data.renderbool = d.psRenderBool;
                 data.renderval = d.psRenderVal;
                 data.speedoverlife = d.speedOverLife;
-                data.scaleby = d.scaleBySomething;
-                data.isscaleby = d.isScaleBySomething;
+                data.scaleby = d.scaleByLifeOrSpeed;
+                data.isscaleby = d.isScaleByLife;
                 data.rq = d.renderQueue;
                 data.attach = d.attach;
                 data.maid = d.maid;

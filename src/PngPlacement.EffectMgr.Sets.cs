@@ -211,16 +211,16 @@ namespace CM3D2.PngPlacement.Plugin
 								array[i].velocity += array[i].velocity * (logNext / logNow / speedDivisor);
 							}
 						}
-						if (listObjectData[n].scaleBySomething != 0 && array[i].size > 0)
+						if (listObjectData[n].scaleByLifeOrSpeed != 0 && array[i].size > 0)
 						{
-							float scaleRate = Mathf.Abs(listObjectData[n].scaleBySomething / 100f);
-							if (listObjectData[n].isScaleBySomething)
+							float scaleRate = Mathf.Abs(listObjectData[n].scaleByLifeOrSpeed / 100f);
+							if (listObjectData[n].isScaleByLife)
 							{
 								// The size moves from its first value toward 0.5 when the setting
 								// is positive, or toward 0 when it is negative, as the particle
 								// ages. For example, with randomValue 0.2, a setting of 50 and
 								// half the life gone, the size is 0.2 + 0.3*0.5*0.5 = 0.275.
-								float sizeDelta = (((listObjectData[n].scaleBySomething > 0) ? 0.5f : 0f) - array[i].randomValue) * (1f - lifeRatio);
+								float sizeDelta = (((listObjectData[n].scaleByLifeOrSpeed > 0) ? 0.5f : 0f) - array[i].randomValue) * (1f - lifeRatio);
 								float newSize = array[i].randomValue + sizeDelta * scaleRate;
 								array[i].size = newSize;
 							} else
@@ -233,12 +233,12 @@ namespace CM3D2.PngPlacement.Plugin
 										// Speeds above 1 give a factor of 0 at 1 and 1 at 10, and
 										// it keeps growing past 10. Speeds below 1 use 1-speed.
 										float per = (magnitude - 1f) / 9f;
-										array[i].size = array[i].randomValue + ((listObjectData[n].scaleBySomething > 0) ? 0.5f - array[i].randomValue : array[i].randomValue) * (listObjectData[n].scaleBySomething / 100f) * per;
+										array[i].size = array[i].randomValue + ((listObjectData[n].scaleByLifeOrSpeed > 0) ? 0.5f - array[i].randomValue : array[i].randomValue) * (listObjectData[n].scaleByLifeOrSpeed / 100f) * per;
 									}
 									else if (magnitude < 1f)
 									{
 										float per = 1f - magnitude;
-										array[i].size = array[i].randomValue - ((listObjectData[n].scaleBySomething > 0) ? array[i].randomValue : 0.5f - array[i].randomValue) * (listObjectData[n].scaleBySomething / 100f) * per;
+										array[i].size = array[i].randomValue - ((listObjectData[n].scaleByLifeOrSpeed > 0) ? array[i].randomValue : 0.5f - array[i].randomValue) * (listObjectData[n].scaleByLifeOrSpeed / 100f) * per;
 									}
 								}
 							}
@@ -376,8 +376,8 @@ namespace CM3D2.PngPlacement.Plugin
 					list[i].Add("renderbool", listObjectData[i].psRenderBool.ToString());
 					list[i].Add("renderval", listObjectData[i].psRenderVal.ToString());
 					list[i].Add("speedoverlife", listObjectData[i].speedOverLife.ToString());
-					list[i].Add("scaleby", listObjectData[i].scaleBySomething.ToString());
-					list[i].Add("isscaleby", listObjectData[i].isScaleBySomething.ToString());
+					list[i].Add("scaleby", listObjectData[i].scaleByLifeOrSpeed.ToString());
+					list[i].Add("isscaleby", listObjectData[i].isScaleByLife.ToString());
 					list[i].Add("rq", listObjectData[i].renderQueue.ToString());
 					list[i].Add("attach", ((int)listObjectData[i].attach).ToString());
 					list[i].Add("maid", listObjectData[i].maid.ToString());

@@ -399,29 +399,29 @@ namespace CM3D2.PngPlacement.Plugin
                 if (listObjectData.Count == 0)
                     return false;
                 else
-                    return listObjectData[iCurrentObject].isScaleBySomething;
+                    return listObjectData[iCurrentObject].isScaleByLife;
             }
             public void SetIsScaleByLife(Boolean b)
             {
                 if (listObjectData.Count == 0)
                     return;
 
-                listObjectData[iCurrentObject].isScaleBySomething = b;
+                listObjectData[iCurrentObject].isScaleByLife = b;
             }
 
-            public Int32 GetScaleBySomething()
+            public Int32 GetScaleByLifeOrSpeed()
             {
                 if (listObjectData.Count == 0)
                     return 0;
                 else
-                    return listObjectData[iCurrentObject].scaleBySomething;
+                    return listObjectData[iCurrentObject].scaleByLifeOrSpeed;
             }
-            public void SetScaleBySomething(Int32 n)
+            public void SetScaleByLifeOrSpeed(Int32 n)
             {
                 if (listObjectData.Count == 0)
                     return;
 
-                listObjectData[iCurrentObject].scaleBySomething = n;
+                listObjectData[iCurrentObject].scaleByLifeOrSpeed = n;
             }
 
             public Int32 GetRenderQueue()

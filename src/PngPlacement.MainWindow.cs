@@ -2126,7 +2126,7 @@ namespace CM3D2.PngPlacement.Plugin {
                 rectControl.x = fLeftR;
                 rectControl.width = GUIMgr.fontSize * 8;
                 rectControl.y += rectControl.height + GUIMgr.margin;
-                iQueue = em.GetScaleBySomething();
+                iQueue = em.GetScaleByLifeOrSpeed();
                 // The same button shows the current value and switches between scale-by-life and
                 // scale-by-speed. The value keeps its -100 to 100 range in both.
                 if (GUI.Button(rectControl, bScaleRandom ? "サイズ/寿命:" + iQueue.ToString() : "サイズ/速度:" + iQueue.ToString(), GUIMgr.gsButton)) {
@@ -2136,12 +2136,12 @@ namespace CM3D2.PngPlacement.Plugin {
                 rectControl.width = GUIMgr.fontSize * 2;
                 if (GUI.Button(rectControl, "-1", GUIMgr.gsButton)) {
                     if (--iQueue < -100) iQueue = -100;
-                    em.SetScaleBySomething(iQueue);
+                    em.SetScaleByLifeOrSpeed(iQueue);
                 }
                 rectControl.x += rectControl.width;
                 if (GUI.Button(rectControl, "+1", GUIMgr.gsButton)) {
                     if (++iQueue > 100) iQueue = 100;
-                    em.SetScaleBySomething(iQueue);
+                    em.SetScaleByLifeOrSpeed(iQueue);
                 }
 
                 rectControl.x = fLeftR;
@@ -2149,11 +2149,11 @@ namespace CM3D2.PngPlacement.Plugin {
                 rectControl.y += rectControl.height;
                 iQueueTemp = (int)GUI.HorizontalSlider(rectControl, iQueue, -100, 100);
                 if (iQueue != iQueueTemp) {
-                    em.SetScaleBySomething(iQueueTemp);
+                    em.SetScaleByLifeOrSpeed(iQueueTemp);
                 }
                 rectControl.x += rectControl.width;
                 rectControl.width = GUIMgr.fontSize * 2;
-                if (GUI.Button(rectControl, "|", GUIMgr.gsButton)) { em.SetScaleBySomething(0); }
+                if (GUI.Button(rectControl, "|", GUIMgr.gsButton)) { em.SetScaleByLifeOrSpeed(0); }
                 // Enabled before the delete button, so a disabled effect object can still be
                 // deleted.
                 GUI.enabled = true;

@@ -67,8 +67,8 @@ namespace CM3D2.PngPlacement.Plugin
                 public bool psRenderBool { get; set; }
                 public float psRenderVal { get; set; }
                 public int speedOverLife { get; set; }  //ver0.2.0.7 dec
-                public int scaleBySomething { get; set; }
-                public bool isScaleBySomething { get; set; }  //ver0.2.0.7 dec
+                public int scaleByLifeOrSpeed { get; set; }
+                public bool isScaleByLife { get; set; }  //ver0.2.0.7 dec
                 public AttachPoint attach { get; set; }
 
                 //ver0.3.0.0
