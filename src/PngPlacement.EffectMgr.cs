@@ -1095,28 +1095,28 @@ namespace CM3D2.PngPlacement.Plugin
                 // their order.
                 listSel.Sort(delegate(ParticleObjectData l, ParticleObjectData r)
                 {
-                    Vector3 lPlacement = l.parentObject.transform.position, rPlacement = r.parentObject.transform.position;
+                    Vector3 lPos = l.parentObject.transform.position, rPos = r.parentObject.transform.position;
                     if (xyz == XYZ.x)
                     {
-                        if (lPlacement.x == rPlacement.x)
+                        if (lPos.x == rPos.x)
                             return 0;
-                        if (lPlacement.x > rPlacement.x)
+                        if (lPos.x > rPos.x)
                             return iPlusMinus;
                         return -iPlusMinus;
                     }
                     else if (xyz == XYZ.y)
                     {
-                        if (lPlacement.y == rPlacement.y)
+                        if (lPos.y == rPos.y)
                             return 0;
-                        if (lPlacement.y > rPlacement.y)
+                        if (lPos.y > rPos.y)
                             return iPlusMinus;
                         return -iPlusMinus;
                     }
                     else
                     {
-                        if (lPlacement.z == rPlacement.z)
+                        if (lPos.z == rPos.z)
                             return 0;
-                        if (lPlacement.z > rPlacement.z)
+                        if (lPos.z > rPos.z)
                             return iPlusMinus;
                         return -iPlusMinus;
                     }

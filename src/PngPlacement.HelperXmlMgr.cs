@@ -57,10 +57,10 @@ namespace CM3D2.PngPlacement.Plugin
             {
                 // Scale grows at 60% of the width ratio to 1280; at width 1920 it is 1 + (1.5 - 1)
                 // * 0.6 = 1.3, and at 1280 it is exactly 1.
-                float SCREEN_SCALE = 1f + (((float)UnityEngine.Screen.width / 1280f) - 1f) * 0.6f;
+                float fScreenScale = 1f + (((float)UnityEngine.Screen.width / 1280f) - 1f) * 0.6f;
                 // The cast truncates, so GetPix(100) at width 1920 gives 130 and fractional pixels
                 // are dropped.
-                return (int)(SCREEN_SCALE * (float)i);
+                return (int)(fScreenScale * (float)i);
             }
         }
 
@@ -118,10 +118,10 @@ namespace CM3D2.PngPlacement.Plugin
                 if (parentNode == null)
                 {
                     // 親ノードがない場合：指定された親ノードかその親ノードをツリー生成
-                    string[] pressnodes = sParentNode.Split(new string[] { "//" }, StringSplitOptions.None);
-                    if (pressnodes.Length < 2)
+                    string[] nodeNames = sParentNode.Split(new string[] { "//" }, StringSplitOptions.None);
+                    if (nodeNames.Length < 2)
                         return;
-                    if (pressnodes[0] != "root")
+                    if (nodeNames[0] != "root")
                         return;
 
                     string strNode = "root";
@@ -129,12 +129,12 @@ namespace CM3D2.PngPlacement.Plugin
                     if (curr == null)
                         return;
 
-                    for (int i = 1; i < pressnodes.Length; i++)
+                    for (int i = 1; i < nodeNames.Length; i++)
                     {
-                        strNode = strNode + "//" + pressnodes[i];
+                        strNode = strNode + "//" + nodeNames[i];
                         if (xmldoc.SelectSingleNode(strNode) == null)
                         {
-                            XmlNode node = xmldoc.CreateElement(pressnodes[i]);
+                            XmlNode node = xmldoc.CreateElement(nodeNames[i]);
                             curr.AppendChild(node);
                         }
                         // Re-query after appending so the next level is attached beneath the node

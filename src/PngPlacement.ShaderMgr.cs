@@ -55,7 +55,7 @@ namespace CM3D2.PngPlacement.Plugin
                     "lite3d   - 立体用",
                     "lite3d2  - 立体用 自己発光"
                 };
-                string[] okeys = new string[]
+                string[] builtInShaderNames = new string[]
                 {
                     "CM3D2/Man",
                     "CM3D2/Mosaic",
@@ -74,19 +74,19 @@ namespace CM3D2.PngPlacement.Plugin
                     "Transparent/Diffuse",
                     "CM3D2_Debug/Debug_CM3D2_Normal2Color",
                 };
-                for (int i = 0; i < okeys.Length; ++i)
+                for (int i = 0; i < builtInShaderNames.Length; ++i)
                 {
-                    Shader s = Shader.Find(okeys[i]);
+                    Shader s = Shader.Find(builtInShaderNames[i]);
                     // A built-in shader that Shader.Find cannot locate is left out of all three
                     // lists together, which keeps their indices aligned.
                     if (s != null)
                     {
                         l.Add(s);
-                        n.Add(okeys[i]);
+                        n.Add(builtInShaderNames[i]);
                         // Only the "CM3D2/" prefix is dropped from the label, so
                         // "CM3D2/Toony_Lighted" shows as "Toony_Lighted", while "Unlit/Texture"
                         // stays unchanged.
-                        d.Add(okeys[i].Replace("CM3D2/", string.Empty));
+                        d.Add(builtInShaderNames[i].Replace("CM3D2/", string.Empty));
                     }
                 }
                 ShaderMgr.names = n.ToArray();
