@@ -176,7 +176,7 @@ namespace CM3D2.PngPlacement.Plugin
                 // Grows at 60% of the screen width's ratio to 1280. At width 1920 the factor is 1
                 // + (1.5 - 1) * 0.6 = 1.3, so 20 becomes 26; at 1280 it stays 20.
                 float fWidthRatio = 1f + (Screen.width / 1280f - 1f) * 0.6f;
-                return (int)(fWidthRatio * (float)i);
+                return (int)(fWidthRatio * i);
             }
         }
 

@@ -115,16 +115,16 @@ namespace CM3D2.PngPlacement.Plugin
 							if (listObjectData[n].particleRotation != 0)
 							{
 								if (listObjectData[n].particleRotationMode)
-									array[i].rotation = (float)UnityEngine.Random.Range(1, listObjectData[n].particleRotation);
+									array[i].rotation = UnityEngine.Random.Range(1, listObjectData[n].particleRotation);
 								else
 								{
 									// With integers the upper bound is left out, so this gives
 									// -r..r-1. A 0 is replaced by ±1 so that every particle spins.
 									int range = UnityEngine.Random.Range(-listObjectData[n].particleRotation, listObjectData[n].particleRotation);
 									if (range == 0)
-										array[i].rotation = (float)(UnityEngine.Random.Range(0, 2) == 0 ? -1 : 1);
+										array[i].rotation = UnityEngine.Random.Range(0, 2) == 0 ? -1 : 1;
 									else
-										array[i].rotation = (float)range;
+										array[i].rotation = range;
 								}
 							}
 							array[i].startLifetime = 1000f + array[i].rotation;

@@ -57,10 +57,10 @@ namespace CM3D2.PngPlacement.Plugin
             {
                 // Scale grows at 60% of the width ratio to 1280; at width 1920 it is 1 + (1.5 - 1)
                 // * 0.6 = 1.3, and at 1280 it is exactly 1.
-                float fScreenScale = 1f + (((float)UnityEngine.Screen.width / 1280f) - 1f) * 0.6f;
+                float fScreenScale = 1f + ((UnityEngine.Screen.width / 1280f) - 1f) * 0.6f;
                 // The cast truncates, so GetPix(100) at width 1920 gives 130 and fractional pixels
                 // are dropped.
-                return (int)(fScreenScale * (float)i);
+                return (int)(fScreenScale * i);
             }
         }
 

@@ -377,7 +377,7 @@ namespace CM3D2.PngPlacement.Plugin
                     brightness = 255;
                     scalez = 1.0f;
                     primitivereferencex = true;
-                    color = (Color32)UnityEngine.Color.white;
+                    color = UnityEngine.Color.white;
                     // Strings start empty rather than null.
                     shader = string.Empty;
                     apngspeed = 1.0f;

@@ -550,7 +550,7 @@ namespace CM3D2.PngPlacement.Plugin
                     if (iPrimitive == 2 && bSquareUV)
                     {
                         MeshFilter mf = objTex.GetComponent<MeshFilter>();
-                        if (mf != null) mf.mesh = UnityEngine.Object.Instantiate(meshMyCylinder) as Mesh;
+                        if (mf != null) mf.mesh = UnityEngine.Object.Instantiate(meshMyCylinder);
                     }
                     objTex.transform.localScale = new Vector3(fScalx, fScaly, fScalx);
                 }
@@ -659,7 +659,7 @@ namespace CM3D2.PngPlacement.Plugin
                     if (data.primitive == 2 && data.squareuv)
                     {
                         MeshFilter mf = objTex.GetComponent<MeshFilter>();
-                        if (mf != null) mf.mesh = UnityEngine.Object.Instantiate(meshMyCylinder) as Mesh;
+                        if (mf != null) mf.mesh = UnityEngine.Object.Instantiate(meshMyCylinder);
                     }
                 }
                 float fScalez;
