@@ -71,13 +71,11 @@ namespace CM3D2.PngPlacement.Plugin
                 listGo = new List<GameObject>();
                 listGuid = new List<string>();
 
-                int iTarget;
                 GameObject go;
                 if (bParticle)
                 {
-                    foreach(var num in listNumberE)
+                    foreach(var iTarget in listNumberE)
                     {
-                        iTarget = num;
                         go = em.GetGameObject(iTarget);
                         if(go != null)
                         {
@@ -89,9 +87,8 @@ namespace CM3D2.PngPlacement.Plugin
                 }
                 else
                 {
-                    foreach (var num in listNumberP)
+                    foreach (var iTarget in listNumberP)
                     {
-                        iTarget = num;
                         go = pm.GetGameObject(iTarget);
                         if (go != null)
                         {

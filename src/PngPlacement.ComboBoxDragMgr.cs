@@ -152,10 +152,9 @@ namespace CM3D2.PngPlacement.Plugin
             }
             public void GuiFunc(int winId)
             {
-                int index = -1;
                 // Passing -1 as the selected entry leaves nothing highlighted, so any click
                 // returns an index of 0 or more.
-                index = GUI.SelectionGrid(rectItem, -1, sItems, 1, gsSelectionGrid);
+                int index = GUI.SelectionGrid(rectItem, -1, sItems, 1, gsSelectionGrid);
                 if (index >= 0)
                 {
                     func(index);
