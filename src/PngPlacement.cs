@@ -437,18 +437,6 @@ namespace CM3D2.PngPlacement.Plugin
         #region GUI関連
 
         private System.Text.RegularExpressions.Regex reFloat;
-
-        private static Action<int> ad;
-        private static Action<int> ae;
-        private static Action<int> af;
-        private static Action<int> ag;
-
-        private static Action<int> ah;
-        private static Action<int> ai;
-        private static Action<int> aj;
-        private static Action<int> ak;
-
-        private static Action<int> al;
         #endregion
         
         #endregion
