@@ -851,12 +851,12 @@ namespace CM3D2.PngPlacement.Plugin {
                 rectControl.width = GUIMgr.fontSize * 2;
                 if (GUI.Button(rectControl, "|", GUIMgr.gsButton)) { GuiTmp.apngSpeed = "1"; pm.SetAPNGSpeed(1); }
 
-                bool bStand = pm.GetAPNGIsFixedSpeed();
+                bool bFixedSpeed = pm.GetAPNGIsFixedSpeed();
                 rectControl.x = fRight;
                 rectControl.width = GUIMgr.fontSize * 12;
                 rectControl.y += rectControl.height + GUIMgr.margin;
-                bool bStand_ = GUI.Toggle(rectControl, bStand, "固定速度", GUIMgr.gsToggle);
-                if (bStand != bStand_) pm.SetAPNGIsFixedSpeed(bStand_);
+                bool bFixedSpeed_ = GUI.Toggle(rectControl, bFixedSpeed, "固定速度", GUIMgr.gsToggle);
+                if (bFixedSpeed != bFixedSpeed_) pm.SetAPNGIsFixedSpeed(bFixedSpeed_);
 
                 GUI.enabled = isEnable;
 
